@@ -19,10 +19,10 @@ namespace SmartChest
     [BepInPlugin(ModGuid, ModName, ModVersion)]
     [BepInDependency(Jotunn.Main.ModGuid, BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency(QuickStackStoreGuid, BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency(ModCompat.AzuAutoStore.Guid, BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency(ModCompat.AzuExtendedPlayerInventory.Guid, BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency(ModCompat.MultiUserChest.Guid, BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency(ModCompat.DynamicStoragePiles.Guid, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModCompat.AzuAutoStore, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModCompat.AzuEPI, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModCompat.MultiUserChest, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModCompat.DynamicStoragePiles, BepInDependency.DependencyFlags.SoftDependency)]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Minor)]
     public class Plugin : BaseUnityPlugin
     {
