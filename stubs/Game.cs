@@ -347,15 +347,14 @@ public class Localization
         => text == null ? null : Regex.Replace(text, @"\$(\w+)", m => _words.TryGetValue(m.Groups[1].Value, out string w) ? w : m.Value);
 }
 
+/// <summary>The game's slot handlers call its pointer callbacks; the host calls these two.</summary>
 public class UIInputHandler : MonoBehaviour
 {
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void OnPointerEnter(PointerEventData eventData) => m_hovered = true;
+    public void OnPointerEnter(PointerEventData eventData) { }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void OnPointerExit(PointerEventData eventData) => m_hovered = false;
-
-    public bool m_hovered;
+    public void OnPointerExit(PointerEventData eventData) { }
 }
 
 public class InventoryGrid : MonoBehaviour
@@ -404,7 +403,7 @@ public class InventoryGui : MonoBehaviour
     public static bool IsVisible() => instance != null && instance.m_visible;
     public bool IsContainerOpen() => m_currentContainer != null;
 
-    public void Show(Container container, int activeGroup = 1)
+    public void Show(Container container)
     {
         m_visible = true;
         m_currentContainer = container;

@@ -388,8 +388,8 @@ namespace UnityEngine
         public Material material { get; } = new Material();
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter }
-    public enum TextAlignment { Left, Center, Right }
+    public enum TextAnchor { MiddleCenter }
+    public enum TextAlignment { Center }
 
     public class TextMesh : Component
     {
