@@ -50,10 +50,10 @@ namespace SmartChest.Tests
         {
             var game = new HostSession();
             string output = game.Run("chest A 2 0; open A; click Categories; type Category Silver; click New category; click Manage; "
-                + "click #1; type Wood Timber; click Hide; click Delete; show; click Confirm; click Back; show");
+                + "click #1; type Wood Timber; type Timber Wood; click Hide; click Delete; show; click Confirm; click Back; show");
 
             string catalog = File.ReadAllText(game.CatalogPath);
-            Assert.Contains("\"Id\": \"bois\",\n      \"Name\": \"Timber\",\n      \"Color\": \"E6194B\",\n      \"IsDefault\": true,\n      \"Hidden\": true", catalog);
+            Assert.Contains("\"Id\": \"bois\",\n      \"Name\": \"Wood\",\n      \"Color\": \"E6194B\",\n      \"IsDefault\": true,\n      \"Hidden\": true", catalog);
             Assert.Contains("[Confirm?]", output);
             Assert.DoesNotContain("perso_silver", catalog);
             string back = output.Substring(output.LastIndexOf("> show"));

@@ -65,6 +65,8 @@ namespace SmartChest.UI
                     // renames nothing.
                     if (t.Length == 0 || t == original) return;
                     CatalogManager.UpdateCategory(id, t, null);
+                    // The panel isn't rebuilt, so the next edit compares with this name.
+                    original = t;
                 });
                 if (cat.Hidden)
                 {
