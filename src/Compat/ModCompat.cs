@@ -59,11 +59,10 @@ namespace SmartChest.Compat
 
         public static void LogDetected()
         {
-            // The QuickStackStore GUID appears here only for logging; IsProtectedSlot uses it
-            // directly.
+            // Quick Stack Store's GUID lives in Plugin, which declares the dependency.
             var all = new[]
             {
-                "goldenrevolver.quick_stack_store", AedenEPI, ComfyQuickSlots, OdinsQoL, OdinsExtendedInventory,
+                Plugin.QuickStackStoreGuid, AedenEPI, ComfyQuickSlots, OdinsQoL, OdinsExtendedInventory,
                 RandyEquipmentQuickSlots, AzuEPI, BetterArchery,
                 MultiUserChest, DynamicStoragePiles, AzuAutoStore, AdventureBackpacks, Backpacks, Jewelcrafting,
                 CurrencyPocket, SmartContainers, Auga
@@ -227,9 +226,9 @@ namespace SmartChest.Compat
             {
                 // Set before the lookup so a failed search is never retried.
                 _qssLookupDone = true;
-                if (Has("goldenrevolver.quick_stack_store"))
+                if (Has(Plugin.QuickStackStoreGuid))
                 {
-                    var t = PluginType("goldenrevolver.quick_stack_store", "QuickStackStore.CompatibilitySupport");
+                    var t = PluginType(Plugin.QuickStackStoreGuid, "QuickStackStore.CompatibilitySupport");
                     _qssIsEquipOrQuickSlot = t != null
                         ? AccessTools.Method(t, "IsEquipOrQuickSlot", new[] { typeof(int), typeof(int), typeof(Vector2i) })
                         : null;
@@ -282,10 +281,10 @@ namespace SmartChest.Compat
                 }
                 // Example: a height of 6 with 2 added rows protects rows 4 and 5. Without the API,
                 // an active AddEquipmentRow option counts as one row.
-                int started = _azuGetAddedRows != null
+                int addedRows = _azuGetAddedRows != null
                     ? (int)_azuGetAddedRows.Invoke(null, new object[] { width })
                     : (ToggleField("AzuExtendedPlayerInventory", "AzuExtendedPlayerInventoryPlugin", "AddEquipmentRow") ? 1 : 0);
-                return started > 0 && pos.y >= height - started;
+                return addedRows > 0 && pos.y >= height - addedRows;
             }
             catch
             {
