@@ -137,12 +137,12 @@ namespace SmartChest.Compat
             // visited yet.
             for (int i = items.Count - 1; i >= 0; i--)
             {
-                var s = items[i];
+                var item = items[i];
                 // The item leaves the player inventory and the list only if the chest accepted it.
                 // If the chest is full, the item stays with the player.
-                if (CatalogManager.MatchesAny(s, chestCats) && to.AddItem(s))
+                if (CatalogManager.MatchesAny(item, chestCats) && to.AddItem(item))
                 {
-                    from.RemoveItem(s);
+                    from.RemoveItem(item);
                     items.RemoveAt(i);
                     moved++;
                 }
