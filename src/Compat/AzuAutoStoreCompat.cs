@@ -18,13 +18,13 @@ namespace SmartChest.Compat
         /// Does nothing when AzuAutoStore isn't loaded. Any reflection or patching error is logged
         /// and leaves the integration off instead of stopping startup.
         /// </summary>
-        public static void TryInit(HarmonyLib.Harmony harmony)
+        public static void TryInit(Harmony harmony)
         {
             if (!ModCompat.Has(ModCompat.AzuAutoStore))
                 return;
             try
             {
-                var asm = BepInEx.Bootstrap.Chainloader.PluginInfos[ModCompat.AzuAutoStore].Instance.GetType().Assembly;
+                var asm = Chainloader.PluginInfos[ModCompat.AzuAutoStore].Instance.GetType().Assembly;
                 // Plusieurs surcharges possibles : on patche toutes celles qui
                 // prennent (Container, ref ItemData) -> bool.
                 var targets = new List<MethodInfo>();
